@@ -131,6 +131,9 @@ namespace Pritetia.Common
         public static void SetupLocale()
         {
             CurrentLocaleName = UILocale;
+            var culture = getCultureInfo(UILocale);
+            Thread.CurrentThread.CurrentCulture = culture;
+            Thread.CurrentThread.CurrentUICulture = culture;
         }
 
         static string UILocale
