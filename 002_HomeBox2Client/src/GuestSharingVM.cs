@@ -6,6 +6,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net.Mail;
+using System.Reactive.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
@@ -40,6 +41,47 @@ namespace HomeBox2Client
         public int PasswordPolicyMax { get; }
         public int MaxEmailAddresses { get; }
         public int MaxTextLength { get; }
+
+        /// <summary>
+        /// The settings come from the share-config.ini on the files' drive root; a missing key
+        /// keeps its default.
+        /// </summary>
+        public GuestSharingVM(System.IO.FileInfo[] files)
+        {
+            foreach (var file in files)
+            {
+                var shared = new SharedFileInfo(file);
+                shared.DeleteCommand.Subscribe(_ => Files.Remove(shared));
+                Files.Add(shared);
+            }
+            IsOkEnabled = new ReactiveProperty<bool>(Files.Count != 0);
+            Files.CollectionChanged += onChagedFiles;
+            OkCommand = IsOkEnabled.ToReactiveCommand();
+            CancelCommand = new ReactiveCommand();
+            IsTextEnabled = SendTo.Select(s => !string.IsNullOrEmpty(s)).ToReactiveProperty();
+            IsTextEnabled.Subscribe(onChangedIsSendTo);
+
+            HostName = FileInfo.GetHostNameFromUNC(FileInfo.GetUniversalName(files[0].FullName));
+            HomeBoxInfo = HomeBoxInfo.GetHomeBoxInfoByHostName(HostName);
+
+            var config = new Dictionary<string, string>();
+            foreach (var pair in readShareConfig(getRootPath(files[0].FullName)))
+            {
+                config[pair.Key.Trim()] = pair.Value.Trim();
+            }
+            int number(string key, int defaultValue) => config.TryGetValue(key, out var v) && int.TryParse(v, out var n) ? n : defaultValue;
+            bool flag(string key) => config.TryGetValue(key, out var v) && bool.TryParse(v, out var f) && f;
+
+            PasswordPolicyMin = number("PasswordPolicyMin", 8);
+            PasswordPolicyMax = number("PasswordPolicyMax", 32);
+            MaxEmailAddresses = number("MaxEmailAddresses", 10);
+            MaxTextLength = number("MaxTextLength", 1000);
+            DoesNeedEmalAddress = flag("DoesNeedEmailAddress");
+            DoesNeedPassword = flag("DoesNeedPassword");
+            Today = DateTime.Today;
+            ExpirationMax = Today.AddDays(number("ExpirationMaxDays", 30));
+            WebUIUrlBase = new Uri(config.TryGetValue("WebUIUrlBase", out var url) ? url : $"https://{HostName}/");
+        }
 
         public async Task InitAsync()
         {

@@ -49,5 +49,13 @@ namespace HomeBox2Client
 			vm.Init( await info.HomeBoxInfo.GetRolesAsync(-1));
 			vm.IsLoading.Value = false;
 		}
+
+		/// <summary>
+		/// Opening a group loads the children of its sub-groups.
+		/// </summary>
+		private void TreeView_Expanded(object sender, RoutedEventArgs e)
+		{
+			((e.OriginalSource as TreeViewItem)?.DataContext as PermissionGroup)?.WhenOpenCommand.Execute();
+		}
 	}
 }

@@ -37,6 +37,18 @@ namespace HomeBox2Client
 
         public ReactiveProperty<bool> IsLoading { get; }
 
+        /// <summary>
+        /// IsValueChanged follows whether any monitored property or view model is changed.
+        /// </summary>
+        protected ViewModelBase()
+        {
+            _isValueChanged = new ReactiveProperty<bool>(false);
+            valueChangedCollection = new ReactiveCollection<IValueChangeObserevable>();
+            valueChangedCollection.CollectionChanged += (_, __) => IsValueChanged = valueChangedCollection.Count != 0;
+            IsLoading = new ReactiveProperty<bool>(false);
+            dispose = () => { };
+        }
+
         public void Dispose()
         {
             dispose();
@@ -133,6 +145,24 @@ namespace HomeBox2Client
 
             public MonitoredReactiveProperty(T defaultValue = default(T)) : base(defaultValue)
             {
+                dispose = () => { };
+            }
+
+            /// <summary>
+            /// The first call takes the current value as the baseline; IsValueChanged is true while
+            /// Value differs from it.
+            /// </summary>
+            public IDisposable BeginValueChangeObserving(Action<bool> observer)
+            {
+                if (IsValueChangedObservable == null)
+                {
+                    initValue = Value;
+                    IsValueChangedObservable = new ReactiveProperty<bool>(false);
+                    var d = this.Subscribe(v => IsValueChangedObservable.Value = IsValueChanged = !EqualityComparer<T>.Default.Equals(v, initValue));
+                    dispose += d.Dispose;
+                    dispose += IsValueChangedObservable.Dispose;
+                }
+                return IsValueChangedObservable.Subscribe(observer);
             }
 
             public ReactiveProperty<bool> IsValueChangedObservable { get; private set; }
