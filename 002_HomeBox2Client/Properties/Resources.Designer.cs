@@ -40,6 +40,8 @@ namespace HomeBox2Client.Properties
 
         internal static string LabelFieldPassword => ResourceManager.GetString("LabelFieldPassword", Culture);
 
+        internal static string MsgConnectionFailed => ResourceManager.GetString("MsgConnectionFailed", Culture);
+
         internal static string MsgDeleteOldFiles => ResourceManager.GetString("MsgDeleteOldFiles", Culture);
 
         internal static string MsgDownloadFaild => ResourceManager.GetString("MsgDownloadFaild", Culture);
@@ -57,6 +59,8 @@ namespace HomeBox2Client.Properties
         internal static string MsgPasswordIsTooLong => ResourceManager.GetString("MsgPasswordIsTooLong", Culture);
 
         internal static string MsgPasswordIsTooShort => ResourceManager.GetString("MsgPasswordIsTooShort", Culture);
+
+        internal static string MsgPathNotFound => ResourceManager.GetString("MsgPathNotFound", Culture);
 
         internal static string MsgPermissionSave => ResourceManager.GetString("MsgPermissionSave", Culture);
 

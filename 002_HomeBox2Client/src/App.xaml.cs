@@ -1,13 +1,88 @@
 using Pritetia.Common;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace HomeBox2Client
 {
     public partial class App : Application
     {
+        /// <summary>
+        /// Followed by paths, opens the guest-sharing window on them.
+        /// </summary>
+        public const string ShareOption = "--share";
+
+        /// <summary>
+        /// "--share" and paths open the guest-sharing window; one path opens its property window;
+        /// with no path, as at sign-in ("--startup"), there is nothing to show.
+        /// </summary>
+        protected override async void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            // The elevated relaunch that StartupShortcut makes only changes the startup setting.
+            if (StartupShortcut.ParseArgsForShortcut(e.Args))
+            {
+                Shutdown();
+                return;
+            }
+            Locale.SetupLocale();
+
+            if (e.Args.FirstOrDefault() == ShareOption)
+            {
+                new GuestSharingWindow(e.Args.Skip(1)).Show();
+                return;
+            }
+            var path = e.Args.FirstOrDefault(a => a != "--startup");
+            if (path == null)
+            {
+                Shutdown();
+                return;
+            }
+            await showPropertiesAsync(path);
+        }
+
+        /// <summary>
+        /// A window whose tabs are the item's presenters; each one's Cancel closes it.
+        /// </summary>
+        private async Task showPropertiesAsync(string path)
+        {
+            var info = Directory.Exists(path) ? new FolderInfo(path) : new FileInfo(path);
+            if (!info.Exist || !await info.InitAsync())
+            {
+                ShowMessageBox(info.Exist ? HomeBox2Client.Properties.Resources.MsgConnectionFailed : HomeBox2Client.Properties.Resources.MsgPathNotFound, path);
+                Shutdown();
+                return;
+            }
+            var isAdministrator = info.HomeBoxInfo.IsAdministrator;
+            var canWrite = info.CanWrite || isAdministrator;
+            var canAdminister = info.CanAdminister || isAdministrator;
+
+            var tabs = new TabControl();
+            var window = new Window { Title = info.File.Name, Content = tabs, Width = 560, Height = 600 };
+            void add(string header, ICanUpdate presenter, bool canUpdate)
+            {
+                presenter.CanUpdate = canUpdate;
+                tabs.Items.Add(new TabItem { Header = header, Content = presenter });
+            }
+            add("Details", new DetailPresenter { CancelCommand = window.Close }, canWrite || canAdminister);
+            add("Permissions", new PermissionPresenter { CancelCommand = window.Close }, canAdminister);
+            add("Notifications", new NotificationPresenter { CancelCommand = window.Close }, canAdminister);
+            add("Indexes", new IndexPresenter { CancelCommand = window.Close }, canWrite);
+            if (info.IsFile)
+            {
+                add("Versions", new VersioningPresenter { CancelCommand = window.Close }, canWrite);
+            }
+            window.Show();
+
+            await Task.WhenAll(tabs.Items.Cast<TabItem>().Select(tab => info is FolderInfo folder
+                ? ((IInitByFolderInfoAsync)tab.Content).InitAsync(folder)
+                : ((IInitByFileInfoAsync)tab.Content).InitAsync(info)));
+        }
+
         /// <summary>
         /// The program's settings: HomeBox2Client.ini in the program's configuration folder.
         /// </summary>
