@@ -43,8 +43,8 @@ namespace HomeBox2Client
         public int MaxTextLength { get; }
 
         /// <summary>
-        /// The settings come from the share-config.ini on the files' drive root; a missing key
-        /// keeps its default.
+        /// The settings come from the share-config.ini in a .settings folder one folder below the
+        /// files' drive root (see readShareConfig); a missing key keeps its default.
         /// </summary>
         public GuestSharingVM(System.IO.FileInfo[] files)
         {

@@ -30,16 +30,16 @@ namespace HomeBox2Client
         }
 
         /// <summary>
-        /// The panel's entries are copied, so that their values go with them and nothing changes
-        /// in the panel before Apply.
+        /// The panel's entries, selected or not, are copied, so that their values and selection go
+        /// with them and nothing changes in the panel before Apply.
         /// </summary>
         public async Task InitAsync(FileInfo info, IEnumerable<IndexInfo> panelIndices)
         {
-            var selected = panelIndices.Where(i => i.IsSelected.Value).ToDictionary(i => i.Id);
+            var panel = panelIndices.ToDictionary(i => i.Id);
             foreach (var definition in await info.GetAllIndicesAsync())
             {
                 IndexInfo index;
-                if (selected.TryGetValue(definition.TryGetValue("indexDefinitionId", 0), out var inPanel))
+                if (panel.TryGetValue(definition.TryGetValue("indexDefinitionId", 0), out var inPanel))
                 {
                     index = new IndexInfo(inPanel);
                 }

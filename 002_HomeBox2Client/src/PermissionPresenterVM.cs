@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
+using System.Reactive.Linq;
 using Newtonsoft.Json.Linq;
 using Reactive.Bindings;
 
@@ -55,11 +56,11 @@ namespace HomeBox2Client
 			this.cancelCommand = cancelCommand;
 
 			// Each hook subscribes one flag of a row to its bulk updater, so editing that flag on
-			// any row propagates to the selection.
+			// any row propagates to the selection; the value sent on subscribing is skipped.
 			Func<PermissionPropertyAccessor, HookUpdaterToPermissionInfo> hookALittleGenericStuffToPermissionInfoHookingAndReturnItAsDelegate = accessor =>
 			  {
 				  Updater updater = makePermissionPropertyUpdaterForSelectedRecords(dataGrid, accessor);
-				  return new HookUpdaterToPermissionInfo(p => accessor(p).Subscribe(updater.Invoke));
+				  return new HookUpdaterToPermissionInfo(p => accessor(p).Skip(1).Subscribe(updater.Invoke));
 			  };
 
 			HookUpdaterToPermissionInfo[] hooks = new[]
