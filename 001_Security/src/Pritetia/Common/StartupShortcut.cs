@@ -243,9 +243,9 @@ namespace Pritetia.Common
 					var shortcut = (IShellLinkW)(new ShellLinkObject());
 					IPersistFile file = (IPersistFile)shortcut;
 					file.Load(path, 0);
-					// Flags of zero allow the shell to show UI while resolving; any failure here
+					// NO_UI keeps the shell from showing UI while resolving; any failure here
 					// skips this file through the empty catch.
-					shortcut.Resolve(IntPtr.Zero, 0);
+					shortcut.Resolve(IntPtr.Zero, SLR_FLAGS.NO_UI);
 
 					StringBuilder sb = new StringBuilder(256);
 					shortcut.GetDescription(sb, sb.Capacity);
@@ -369,7 +369,10 @@ namespace Pritetia.Common
 			return identity.IsInRole("BUILTIN\\Administrators");
 		}
 
-		private static void EnableAllUserStartupElevated(bool enable)
+		/// <summary>
+		/// False when the relaunch could not start, as when the user cancels the elevation prompt.
+		/// </summary>
+		private static bool EnableAllUserStartupElevated(bool enable)
 		{
 			try
 			{
@@ -383,9 +386,11 @@ namespace Pritetia.Common
 					if (p.Start())
 						p.WaitForExit();
 				}
+				return true;
 			}
 			catch
 			{
+				return false;
 			}
 		}
 
@@ -448,8 +453,10 @@ namespace Pritetia.Common
 				{
 					if (IsAdmin())
 						EnableStartup(ShortcutFor.AllUsers, isStartupForAllUsersEnabled);
-					else
-						EnableAllUserStartupElevated(isStartupForAllUsersEnabled);
+					else if (!EnableAllUserStartupElevated(isStartupForAllUsersEnabled))
+						// A refused elevation leaves both shortcuts as they were, so the getter
+						// still reports the old state.
+						return;
 				}
 
 				// Runs after the all-users step so the current-user shortcut exists only when the
