@@ -111,7 +111,8 @@ namespace HomeBox2Client
 
         /// <summary>
         /// For a path that does not exist, this returns true without loading anything, so IsReady
-        /// stays false. It returns false only when the store info fails to initialize.
+        /// stays false. It returns false when the store info fails to initialize or the details
+        /// request fails.
         /// </summary>
         public async Task<bool> InitAsync()
         {
@@ -122,6 +123,8 @@ namespace HomeBox2Client
 
             {
                 var data = await this.GetDetailsAsync();
+                if (data is null)
+                    return false;
                 // The current values act as fallbacks when a key is absent from the response.
                 this.ItemId = data.TryGetValue("itemId", this.ItemId);
                 var perm = data["accessPermission"];
@@ -155,6 +158,9 @@ namespace HomeBox2Client
             if (this.detailsCache is null)
             {
                 var details = await this.HomeBoxInfo.GetDetailsAsync(this);
+                // A failed request gives null, which is not cached.
+                if (details is null)
+                    return null;
                 // The shell's type name is merged into the cached server details, so it is looked
                 // up once per cache fill.
                 details["typeOfFile"] = getTypeOfFile(LocalPath);
@@ -266,10 +272,13 @@ namespace HomeBox2Client
             }
         }
 
+        /// <summary>
+        /// A null path, as GetUniversalName gives off the mapped drive, matches nothing and gives "".
+        /// </summary>
         public static string GetHostNameFromUNC(string unc)
-            => getHostNameFromUNCRegex.Match(unc).Groups[1].Value;
+            => getHostNameFromUNCRegex.Match(unc ?? "").Groups[1].Value;
         public static string GetFilePathFromUNC(string unc)
-            => getFilePathFromUNCRegex.Match(unc).Groups["filePath"].Value.Replace('\\', '/');
+            => getFilePathFromUNCRegex.Match(unc ?? "").Groups["filePath"].Value.Replace('\\', '/');
 
         private static readonly int kilo = 1024;
         private static readonly string[] units = { "B", "KB", "MB", "GB", "TB" };

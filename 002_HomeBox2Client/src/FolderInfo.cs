@@ -15,7 +15,7 @@ namespace HomeBox2Client
 		/// <summary>
 		/// フォルダサイズのキャッシュ
 		/// </summary>
-		private int sizeCache = -1;
+		private long sizeCache = -1;
 
 		/// <summary>
 		/// コンストラクタ
@@ -36,12 +36,16 @@ namespace HomeBox2Client
 		/// 自分以下のファイルサイズを集計する。
 		/// </summary>
 		/// <returns></returns>
-		public async Task<int> GetFolderSizeRecursivlyAsync() {
+		public async Task<long> GetFolderSizeRecursivlyAsync() {
 			// Any negative value triggers a full recursive recount; zero is a valid cached size.
 			if (this.sizeCache < 0) {
-				var acc = 0;
+				var acc = 0L;
 
 				var jsonFolder = await this.HomeBoxInfo.GetItemsAsync(this);
+				// A failed listing counts as empty and is not cached, so the next request lists again.
+				if (jsonFolder is null) {
+					return 0;
+				}
 				foreach (var item in jsonFolder) {
 					if (item.TryGetValue<string>("itemType", "") == "folder") {
 						// Child folders are new objects, so their own size caches are not reused
@@ -50,8 +54,8 @@ namespace HomeBox2Client
 						await fi.InitAsync();
 						acc += await fi.GetFolderSizeRecursivlyAsync();
 					} else {
-						// Items with no fileSize count as 0; the running total is an int.
-						acc += item.TryGetValue("fileSize", 0);
+						// Items with no fileSize count as 0; sizes and the running total are longs.
+						acc += item.TryGetValue("fileSize", 0L);
 					}
 				}
 				this.sizeCache = acc;

@@ -243,9 +243,9 @@ namespace HomeBox2Client
             var fi = new System.IO.FileInfo(path);
             if (!fi.Exists) return Enumerable.Empty<KeyValuePair<string, string>>();
 
-            // Code page 28591 maps every byte to one character, so reading never fails on any byte
-            // sequence.
-            var shiftJIS = System.Text.Encoding.GetEncoding(28591);
+            // Code page 932 is Shift-JIS; a byte sequence it cannot decode becomes a replacement
+            // character.
+            var shiftJIS = System.Text.Encoding.GetEncoding(932);
 
             // Lines starting with "#" or "!" are comments; a key ends at the first "=" or ":",
             // e.g. "a=b:c" gives key "a" and value "b:c". The query is lazy, so the file is read

@@ -543,11 +543,11 @@ namespace HomeBox2Client {
 
         /// <summary>
         /// Takes the first role returned with count=1 as the everyone role; -1 means none was
-        /// found.
+        /// found or the request failed.
         /// </summary>
         public async Task<int> GetEveryoneRoleIdAsync() {
             var result = await GetJsonAsync($"/experimental/roles?count=1");
-            var roles = result["roles"];
+            var roles = result?["roles"];
             if (roles == null || result.TryGetValue("totalResults", 0) < 1) {
                 return -1;
             }
@@ -602,7 +602,8 @@ namespace HomeBox2Client {
             }
             var format = (UsePathToItemId) ? "/repository/0/file/path/${path}/:auditLogs?{0}" : "/repository/0/file/${itemId}/auditLogs?{0}";
             var result = await GetJsonAsync(fileInfo, format, HttpRequestManager.FormUrlEncode(queryList));
-            return result["auditLogs"];
+            // A failed request gives null.
+            return result?["auditLogs"];
         }
         /// <summary>
         /// Page -1 means startIndex 0 with no count, so no page limit is sent.
@@ -708,7 +709,8 @@ namespace HomeBox2Client {
             };
             var format = (UsePathToItemId) ? "/repository/0/folder/path/${path}/:items?{0}" : "/repository/0/folder/${itemId}/items?{0}";
             var result = await GetJsonAsync(info, format, HttpRequestManager.FormUrlEncode(excludeList));
-            return result["items"];
+            // A failed request gives null.
+            return result?["items"];
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using HomeBox2Client.Properties;
 using Newtonsoft.Json.Linq;
 using Reactive.Bindings;
+using Reactive.Bindings.Extensions;
 using System.IO;
 
 namespace HomeBox2Client
@@ -158,7 +159,9 @@ namespace HomeBox2Client
 								if (!string.IsNullOrEmpty(overrided.Value.Value) || !string.IsNullOrEmpty(index.Value.Value)) {
 									overrided.Value.Value = index.Value.Value;
 								}
-								overrided.IsSelected.Value = index.IsSelected.Value;
+								// newer holds the chosen selection; a renamed index's own flag may
+								// have been flipped back above.
+								overrided.IsSelected.Value = newer.IsSelected.Value;
 							}
 							else
 							{ /* newly prepared */
@@ -178,8 +181,8 @@ namespace HomeBox2Client
 				await init;
 				
 			});
-			// Init calls SetParams, which fills Indices, so the DeleteCommand subscriptions below
-			// cover only the indices loaded here.
+			// Init calls SetParams, which fills Indices, so the loop below covers the indices loaded
+			// here and the subscription after it the rows that the configure dialog adds later.
 			Init(await FileInfo.GetIndicesAsync());
 			foreach (var i in this.Indices)
 			{
@@ -189,6 +192,7 @@ namespace HomeBox2Client
 					i.IsSelected.Value = false;
 				});
 			}
+			this.Indices.ObserveAddChanged().Subscribe(i => i.DeleteCommand.Subscribe(obj => i.IsSelected.Value = false));
 			this.IsLoading.Value = false;
 		}
 

@@ -107,8 +107,8 @@ namespace HomeBox2Client
 							// picked entry counts as changed.
 							n.InitIsSelected(!role.IsChecked.Value);
 							n.IsSelected.Value = role.IsChecked.Value;
-							// Newly added entries remove themselves from the dictionary on delete;
-							// loaded entries only clear their selection.
+							// Newly added entries remove themselves from the dictionary and the list
+							// on delete; loaded entries only clear their selection.
 							n.DeleteCommand.Subscribe(obj => onDelete(n));
 							n.Name.Value = role.Name;
 							this.Notifications.Add(n);
@@ -190,11 +190,13 @@ namespace HomeBox2Client
 		{
 			n.Revert();
 			this.RoleDic.Remove(n.Id);
+			this.Notifications.Remove(n);
 		}
 		private void onDelete(UserNotificationInfo n)
 		{
 			n.Revert();
 			this.UserDic.Remove(n.Id);
+			this.Notifications.Remove(n);
 		}
 	}
 }

@@ -115,7 +115,7 @@ namespace HomeBox2Client
             // Hidden is not stored on its own; it is read back from the icon chosen in setName, so
             // the icon decides what is sent.
             json["hidden"] = this.IconType.Value == HomeBox2Client.IconType.HiddenUser;
-            json["userType"] = this.IconType.Value == HomeBox2Client.IconType.AdminUser;
+            json["userType"] = this.IconType.Value == HomeBox2Client.IconType.AdminUser ? "administrator" : "normal";
 
             return json.ToString(Formatting.None);
         }

@@ -87,10 +87,10 @@ namespace HomeBox2Client
                 });
             }
 
-            OkCommand.Subscribe(_ =>
+            OkCommand.Subscribe(async _ =>
             {
-                // The task is not awaited, so the command returns before the save finishes.
-                OkAction();
+                // Awaited like Apply, so an exception in the save is not lost.
+                await OkAction();
             });
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
 using Reactive.Bindings;
 using Newtonsoft.Json.Linq;
 
@@ -67,7 +68,8 @@ namespace HomeBox2Client
 
 				// Children are loaded on demand: subgroups and member users are fetched when this
 				// command runs.
-				ret.GetChildrenCommand.Subscribe(async _ =>
+				// Take(1): a group shared by several parents fetches its children once.
+				ret.GetChildrenCommand.Take(1).Subscribe(async _ =>
 				{
 					var json = await this.fileInfo.HomeBoxInfo.GetRolesAsync(ret.Id);
 					if (json != null)

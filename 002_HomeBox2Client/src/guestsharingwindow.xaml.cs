@@ -10,12 +10,12 @@ namespace HomeBox2Client
     {
         /// <summary>
         /// Work is deferred to Loaded so that Close() inside initAsync runs on a window that is
-        /// already shown.
+        /// already shown; the setup is awaited so that an exception in it is not lost.
         /// </summary>
         public GuestSharingWindow(IEnumerable<string> filePathList)
         {
             InitializeComponent();
-            Loaded += (_, __) => { initAsync(filePathList); };
+            Loaded += async (_, __) => { await initAsync(filePathList); };
         }
 
         async Task<bool> initAsync(IEnumerable<string> filePathList)

@@ -37,6 +37,16 @@ namespace HomeBox2.Tests.HomeBox2Client
         }
 
         [Fact]
+        public void AUserEntryIsSavedWithItsUserTypeName()
+        {
+            var admin = PermissionInfo.Create(JObject.Parse("{\"userId\":5,\"userUserType\":\"administrator\"}"));
+            var normal = PermissionInfo.Create(JObject.Parse("{\"userId\":7,\"userUserType\":\"normal\"}"));
+
+            Assert.Equal("administrator", (string)JObject.Parse(admin.ToJsonStr())["userType"]);
+            Assert.Equal("normal", (string)JObject.Parse(normal.ToJsonStr())["userType"]);
+        }
+
+        [Fact]
         public void LoadedFlagsAreTheBaselineAndAnEditMarksTheFlagAndTheRow()
         {
             var role = loadRole();

@@ -46,12 +46,16 @@ namespace System.Windows.Interactivity
         }
 
         /// <summary>
-        /// Runs each time the attached property changes; the new template is expected to be
-        /// non-null and to load as an InteractivityItems.
+        /// Runs each time the attached property changes; a template must load as an
+        /// InteractivityItems, and clearing it adds nothing.
         /// </summary>
         private static void OnTemplateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var template = (InteractivityTemplate)e.NewValue;
+            if (template == null)
+            {
+                return;
+            }
             // Lock the InteractivityTemplate so that no modifications can occur after load.
             template.Seal();
 
