@@ -95,9 +95,9 @@ namespace HomeBox2Client
         /// Percent-encodes , ; # { } in each segment and leaves the '/' separators alone. For
         /// example "a,b/c#d" becomes "a%2cb/c%23d".
         /// </summary>
-        private static string EscapeFilePath(string uncPath)
+        private static string EscapeFilePath(string filePath)
         {
-            var splited = uncPath.Split('/');
+            var splited = filePath.Split('/');
             for (int i = 0; i < splited.Length; i++)
             {
                 splited[i] = splited[i].Replace(",", "%2c");
@@ -260,7 +260,7 @@ namespace HomeBox2Client
         /// </summary>
         public Task<JToken> GetAuditHistoriesAsync(int countPerPage, int pageNumber, int operatorUserId, DateTime? operatedTimeFrom, DateTime? operatedTimeTo)
         {
-            var currentUsing = this.HomeBoxInfo.UsePathToItemId;
+            var savedUsePathToItemId = this.HomeBoxInfo.UsePathToItemId;
             try
             {
                 this.HomeBoxInfo.UsePathToItemId = false;
@@ -268,7 +268,7 @@ namespace HomeBox2Client
             }
             finally
             {
-                this.HomeBoxInfo.UsePathToItemId = currentUsing;
+                this.HomeBoxInfo.UsePathToItemId = savedUsePathToItemId;
             }
         }
 
@@ -326,7 +326,7 @@ namespace HomeBox2Client
             var info = new SHFILEINFO();
             // The flag 1024 asks for the type name. A zero result means the lookup failed, and
             // null is returned.
-            if (SHGetFileInfo(path, 0, ref info, Marshal.SizeOf(info), 1024) == (IntPtr)0)
+            if (SHGetFileInfo(path, 0, ref info, Marshal.SizeOf(info), 1024) == IntPtr.Zero)
                 return null;
             return info.szTypeName;
         }

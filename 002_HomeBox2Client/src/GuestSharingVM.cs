@@ -55,7 +55,7 @@ namespace HomeBox2Client
                 Files.Add(shared);
             }
             IsOkEnabled = new ReactiveProperty<bool>(Files.Count != 0);
-            Files.CollectionChanged += onChagedFiles;
+            Files.CollectionChanged += onChangedFiles;
             OkCommand = IsOkEnabled.ToReactiveCommand();
             CancelCommand = new ReactiveCommand();
             IsTextEnabled = SendTo.Select(s => !string.IsNullOrEmpty(s)).ToReactiveProperty();
@@ -130,7 +130,7 @@ namespace HomeBox2Client
 
                 try
                 {
-                    var ma = new MailAddress(mailAddress);
+                    new MailAddress(mailAddress);
                 }
                 catch(FormatException)
                 {
@@ -218,14 +218,14 @@ namespace HomeBox2Client
 
         public bool ShowYesNoIfEmptyPassword()
         {
-            var isYes = false;
+            var answeredNo = false;
             if (string.IsNullOrEmpty(Password.Value))
             {
                 // Returns true, which stops the save, only when the user answers No; Yes continues
                 // with no password.
-                isYes = App.ShowYesNoMessageBox(Properties.Resources.MsgEmptyPassword) == MessageBoxResult.No;
+                answeredNo = App.ShowYesNoMessageBox(Properties.Resources.MsgEmptyPassword) == MessageBoxResult.No;
             }
-            return isYes;
+            return answeredNo;
         }
 
         protected override void SetParams(JToken json)
@@ -271,7 +271,7 @@ namespace HomeBox2Client
             }
         }
 
-        void onChagedFiles(object _, NotifyCollectionChangedEventArgs __)
+        void onChangedFiles(object _, NotifyCollectionChangedEventArgs __)
         {
             // OK stays enabled only while at least one file remains in the list.
             IsOkEnabled.Value = Files.Count != 0;

@@ -649,11 +649,7 @@ namespace HomeBox2Client {
                     throw new Exception($"The saving method for the revision type '{vm.VersioningType.Value}' is not implemented.");
             }
             format = (UsePathToItemId) ? "/repository/0/file/path/${path}" : "/repository/0/file/${itemId}";
-            bool result = true;
-            if (result) {
-                result = await PutFormAsync(vm.FileInfo, data, format);
-            }
-            return result;
+            return await PutFormAsync(vm.FileInfo, data, format);
         }
         /// <summary>
         /// Reverting sends only the revision number; the server creates the result.

@@ -57,7 +57,7 @@ namespace HomeBox2Client
 
 			// Each hook subscribes one flag of a row to its bulk updater, so editing that flag on
 			// any row propagates to the selection; the value sent on subscribing is skipped.
-			Func<PermissionPropertyAccessor, HookUpdaterToPermissionInfo> hookALittleGenericStuffToPermissionInfoHookingAndReturnItAsDelegate = accessor =>
+			Func<PermissionPropertyAccessor, HookUpdaterToPermissionInfo> makeHook = accessor =>
 			  {
 				  Updater updater = makePermissionPropertyUpdaterForSelectedRecords(dataGrid, accessor);
 				  return new HookUpdaterToPermissionInfo(p => accessor(p).Skip(1).Subscribe(updater.Invoke));
@@ -65,12 +65,12 @@ namespace HomeBox2Client
 
 			HookUpdaterToPermissionInfo[] hooks = new[]
 			{
-				hookALittleGenericStuffToPermissionInfoHookingAndReturnItAsDelegate(p => p.Derived),
-				hookALittleGenericStuffToPermissionInfoHookingAndReturnItAsDelegate(p => p.CanCreate),
-				hookALittleGenericStuffToPermissionInfoHookingAndReturnItAsDelegate(p => p.CanRead),
-				hookALittleGenericStuffToPermissionInfoHookingAndReturnItAsDelegate(p => p.CanUpdate),
-				hookALittleGenericStuffToPermissionInfoHookingAndReturnItAsDelegate(p => p.CanDelete),
-				hookALittleGenericStuffToPermissionInfoHookingAndReturnItAsDelegate(p => p.CanAdminister)
+				makeHook(p => p.Derived),
+				makeHook(p => p.CanCreate),
+				makeHook(p => p.CanRead),
+				makeHook(p => p.CanUpdate),
+				makeHook(p => p.CanDelete),
+				makeHook(p => p.CanAdminister)
 			};
 			// Hooks are attached when rows enter the collection, so rows added later by the picker
 			// also take part in bulk edits.
@@ -80,9 +80,9 @@ namespace HomeBox2Client
 				{
 					foreach (PermissionInfo newItem in e.NewItems)
 					{
-						foreach (HookUpdaterToPermissionInfo hooker in hooks)
+						foreach (HookUpdaterToPermissionInfo hook in hooks)
 						{
-							hooker(newItem);
+							hook(newItem);
 						}
 					}
 				}
@@ -106,11 +106,11 @@ namespace HomeBox2Client
 			{
 				// Dictionary.Add throws on a duplicate id, so the server list must not repeat a
 				// role or user.
-				this.RoleDic.Add(permission.Id, (RolePermissionInfo)permission);
+				this.RoleDic.Add(permission.Id, permission);
 			}
 			else
 			{
-				this.UserDic.Add(permission.Id, (UserPermissionInfo)permission);
+				this.UserDic.Add(permission.Id, permission);
 			}
 		}
 

@@ -55,8 +55,6 @@ namespace HomeBox2Client
             {
                 ApplyCommand.Subscribe(async _ =>
                 {
-                    var folder = info as FolderInfo;
-
                     // The cache is cleared and the view reloaded only after a successful save.
                     var b = await ApplyAction();
                     if (!b)
@@ -64,26 +62,24 @@ namespace HomeBox2Client
                         return;
                     }
 
-                    folder.ClearCache();
+                    folderInfo.ClearCache();
                     var inited = (IInitByFolderInfoAsync)View;
-                    await inited.InitAsync(folder);
+                    await inited.InitAsync(folderInfo);
                 });
             }
             else
             {
                 ApplyCommand.Subscribe(async _ =>
                 {
-                    var file = info;
-
                     var b = await ApplyAction();
                     if (!b)
                     {
                         return;
                     }
 
-                    file.ClearCache();
+                    info.ClearCache();
                     var inited = (IInitByFileInfoAsync)View;
-                    await inited.InitAsync(file);
+                    await inited.InitAsync(info);
                 });
             }
 
@@ -102,14 +98,14 @@ namespace HomeBox2Client
         {
             if (CanUpdate)
             {
-                var isOk = IsValueChanged;
-                if (isOk)
+                var staysOpen = IsValueChanged;
+                if (staysOpen)
                 {
-                    // Inverted so that a failed save returns early and leaves the dialog open.
-                    isOk = !await ApplyAction();
+                    // A failed save returns early and leaves the dialog open.
+                    staysOpen = !await ApplyAction();
                 }
 
-                if (isOk)
+                if (staysOpen)
                 {
                     return;
                 }

@@ -37,10 +37,10 @@ namespace HomeBox2Client
 			{
 				foreach (var role in json)
 				{
-					var user = this.CreateGroupIfNotExist(role);
+					var group = this.CreateGroupIfNotExist(role);
 
-					this.Root.Add(user);
-					user.GetChildrenCommand.Execute();
+					this.Root.Add(group);
+					group.GetChildrenCommand.Execute();
 				}
 			}
 		}
@@ -79,22 +79,22 @@ namespace HomeBox2Client
 							var group = this.CreateGroupIfNotExist(roleInGroup);
 
 							ret.Children.Add(group);
-							bool flg = false;
+							bool isFetched = false;
 							// Each subgroup loads its own children the first time the parent is
-							// opened; flg keeps that to one fetch per subgroup.
+							// opened; isFetched keeps that to one fetch per subgroup.
 							ret.WhenOpenCommand.Subscribe(__ =>
 							{
-								if (flg) return;
+								if (isFetched) return;
 								group.GetChildrenCommand.Execute();
-								flg = true;
+								isFetched = true;
 							});
 						}
 					}
 
-					var json2 = await this.fileInfo.HomeBoxInfo.GetChildUsersOfRoleAsync(ret.Id);
-					if (json2 != null)
+					var childUsers = await this.fileInfo.HomeBoxInfo.GetChildUsersOfRoleAsync(ret.Id);
+					if (childUsers != null)
 					{
-						foreach (JToken userInGroup in json2)
+						foreach (JToken userInGroup in childUsers)
 						{
 							PermissionUser user = this.CreateUserIfNotExist(userInGroup);
 							ret.AddUser(user);

@@ -215,18 +215,17 @@ namespace HomeBox2Client
             DeleteOldRevsCommand.Subscribe(generateDeleteOldRevsAsync(FileInfo));
             var details = await FileInfo.GetDetailsAsync();
 
-            var versitioningType = GetVersioningTypeFromJson(details);
+            var versioningType = GetVersioningTypeFromJson(details);
             // Revisions are fetched only when versioning is on, which saves a request for files
             // without history.
-            if (versitioningType == HomeBox2Client.VersioningType.Disabled)
+            if (versioningType == HomeBox2Client.VersioningType.Disabled)
             {
                 Init(details);
             }
             else
             {
-                var details2 = details;
                 var revisions = await FileInfo.GetRevisionsAsync();
-                Init(details2, revisions);
+                Init(details, revisions);
             }
 
             // Revert handlers are attached after Init so every loaded revision gets one.

@@ -67,8 +67,6 @@ namespace HomeBox2Client
             return _isValueChanged.Subscribe(observer);
         }
 
-        Action<bool> observer;
-
         /// <summary>
         /// Iterates a snapshot because each Revert removes the property from the collection through
         /// its observer.
