@@ -24,7 +24,7 @@ namespace HomeBox2Client
         public ReactiveCollection<SharedFileInfo> Files { get; } = new ReactiveCollection<SharedFileInfo>();
         public ReactiveProperty<bool> IsOkEnabled { get; set; }
 
-        public bool DoesNeedEmalAddress { get; }
+        public bool DoesNeedEmailAddress { get; }
         public bool DoesNeedPassword { get; }
 
         public Uri WebUIUrlBase { get; }
@@ -76,7 +76,7 @@ namespace HomeBox2Client
             PasswordPolicyMax = number("PasswordPolicyMax", 32);
             MaxEmailAddresses = number("MaxEmailAddresses", 10);
             MaxTextLength = number("MaxTextLength", 1000);
-            DoesNeedEmalAddress = flag("DoesNeedEmailAddress");
+            DoesNeedEmailAddress = flag("DoesNeedEmailAddress");
             DoesNeedPassword = flag("DoesNeedPassword");
             Today = DateTime.Today;
             ExpirationMax = Today.AddDays(number("ExpirationMaxDays", 30));
@@ -96,7 +96,7 @@ namespace HomeBox2Client
         {
             var emptyFieldNames = new List<string>();
 
-            if (DoesNeedEmalAddress && string.IsNullOrEmpty(SendTo.Value)) emptyFieldNames.Add(Properties.Resources.LabelFieldEmail);
+            if (DoesNeedEmailAddress && string.IsNullOrEmpty(SendTo.Value)) emptyFieldNames.Add(Properties.Resources.LabelFieldEmail);
             if (DoesNeedPassword && string.IsNullOrEmpty(Password.Value)) emptyFieldNames.Add(Properties.Resources.LabelFieldPassword);
 
             if (emptyFieldNames.Count() == 0) return "";
