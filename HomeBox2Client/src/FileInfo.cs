@@ -97,16 +97,16 @@ namespace HomeBox2Client
         /// </summary>
         private static string EscapeFilePath(string filePath)
         {
-            var splited = filePath.Split('/');
-            for (int i = 0; i < splited.Length; i++)
+            var segments = filePath.Split('/');
+            for (int i = 0; i < segments.Length; i++)
             {
-                splited[i] = splited[i].Replace(",", "%2c");
-                splited[i] = splited[i].Replace(";", "%3b");
-                splited[i] = splited[i].Replace("#", "%23");
-                splited[i] = splited[i].Replace("{", "%7b");
-                splited[i] = splited[i].Replace("}", "%7d");
+                segments[i] = segments[i].Replace(",", "%2c");
+                segments[i] = segments[i].Replace(";", "%3b");
+                segments[i] = segments[i].Replace("#", "%23");
+                segments[i] = segments[i].Replace("{", "%7b");
+                segments[i] = segments[i].Replace("}", "%7d");
             }
-            return string.Join("/", splited);
+            return string.Join("/", segments);
         }
 
         /// <summary>
